@@ -1,0 +1,40 @@
+using System.Collections.Concurrent;
+using System.ComponentModel;
+using System.Windows.Forms;
+using System.Globalization;
+using System.Reflection;
+using System.Resources;
+using System.Runtime.CompilerServices;
+
+namespace PunkMan_Editor.Properties
+{
+    internal class Resources {
+        
+        private static global::System.Resources.ResourceManager _resMgr;
+        private static global::System.Globalization.CultureInfo _resCulture;
+        
+        internal Resources() {
+        }
+
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        public static global::System.Resources.ResourceManager ResourceManager {
+            get {
+                if (object.ReferenceEquals(_resMgr, null)) {
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("PunkMan_Editor.Properties.Resources", typeof(Resources).Assembly);
+                    _resMgr = temp;
+                }
+                return _resMgr;
+            }
+        }
+
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        public static global::System.Globalization.CultureInfo Culture {
+            get {
+                return _resCulture;
+            }
+            set {
+                _resCulture = value;
+            }
+        }
+    }
+}
