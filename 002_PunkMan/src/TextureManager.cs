@@ -1,5 +1,6 @@
 using Microsoft.DirectX.Direct3D;
 using System.IO;
+using System.Collections.ObjectModel;
 namespace PunkMan
 {
 	public class TextureManager

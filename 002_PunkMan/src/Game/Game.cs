@@ -437,7 +437,7 @@ namespace PunkMan.Game
 
 			//create texture for the front
 			hudTexx = TextureLoader.FromFile(display, GetDataFilePath("artwork\\hud.png"));
-			hudTemplate = new Bitmap(GetDataFilePath("artwork\\hud.png"));
+			hudTemplate = new Bitmap(GetDataFilePath("artwork\\hud.png").Replace('\\', Path.DirectorySeparatorChar));
 
 			hudPointTex = TextureLoader.FromFile(display, GetDataFilePath("artwork\\hud_point.png"));
 			hudLiveTex = TextureLoader.FromFile(display, GetDataFilePath("artwork\\hud_live.png"));

@@ -3,6 +3,7 @@ using System.Drawing;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using Microsoft.DirectX.DirectInput;
+using Device = Microsoft.DirectX.Direct3D.Device;
 
 
 namespace PunkMan.Game
