@@ -53,12 +53,16 @@ namespace PunkMan.Tests
 			{
 				foreach (Tuple<string, Func<bool>> step in steps)
 				{
-					Xdotool("keydown " + step.Item1);
+					if (step.Item1 != null)
+						Xdotool("keydown " + step.Item1);
 					Stopwatch watch = Stopwatch.StartNew();
 					while (!step.Item2() && watch.ElapsedMilliseconds < 10000)
 						Thread.Sleep(1);
-					Xdotool("keyup " + step.Item1);
-					Thread.Sleep(50);
+					if (step.Item1 != null)
+					{
+						Xdotool("keyup " + step.Item1);
+						Thread.Sleep(50);
+					}
 				}
 			});
 			t.IsBackground = true;
@@ -66,9 +70,21 @@ namespace PunkMan.Tests
 			return t;
 		}
 
+		/// <summary>
+		/// A step; with a null key it only waits for its condition.
+		/// </summary>
 		public static Tuple<string, Func<bool>> Hold(string key, Func<bool> until)
 		{
 			return Tuple.Create(key, until);
+		}
+
+		/// <summary>
+		/// A condition that holds once it has been asked for the given time.
+		/// </summary>
+		public static Func<bool> For(int milliseconds)
+		{
+			Stopwatch watch = null;
+			return () => (watch = watch ?? Stopwatch.StartNew()).ElapsedMilliseconds >= milliseconds;
 		}
 
 		static void Xdotool(string args)

@@ -510,11 +510,11 @@ namespace PunkMan.Game
 		private float FPS()
 		{
 			int now = Environment.TickCount;
-			// The average is recomputed only once more than 5000 ms have passed, so the displayed
-			// value changes at most every 5 seconds.
+			// Frames per second over the last period, recomputed only once more than 5000 ms have
+			// passed, so the displayed value changes at most every 5 seconds.
 			if(__lastFpsTime + 5000 < now)
 			{
-				__lastFps = (float)(now-__lastFpsTime)/(float)__frames;
+				__lastFps = (float)__frames*1000.0f/(float)(now-__lastFpsTime);
 				__lastFpsTime = now;
 				__frames = 0;
 			}
@@ -837,12 +837,12 @@ namespace PunkMan.Game
 		{
 			//enumerate all the maps (*.pmm - which is the orig map
 			ArrayList maps=new ArrayList();
-			// Levels are played in the order GetFiles returns them. That order is not guaranteed
-			// to be sorted.
+			// Levels are played in file-name order; GetFiles alone does not guarantee any order.
 			foreach(string fileName in Directory.GetFiles(levelSetDir, "*.pmm"))
 			{
 				maps.Add(fileName);
 			}
+			maps.Sort();
 
 			//go over them
 			for(int i=0; i < maps.Count; i++)
@@ -989,6 +989,7 @@ namespace PunkMan.Game
 
 					//show the form and continue in the game
 					game.Show();		
+					game.PlayLevel(oneMap, GetDataFilePath("models\\punk.x"));
 				}
 			}
 			catch(Exception e)
