@@ -412,6 +412,7 @@ namespace PunkMan.Game
 				presentParams.Windowed=!fullscreen;
 
 				presentParams.SwapEffect = SwapEffect.Discard;
+				display.Reset(presentParams);
 
 				LogFile.WriteLine("fullscreen switch");
 			}

@@ -73,8 +73,8 @@ namespace PunkMan.Game
 		private int pos;
 		private string capString;
 		/// <summary>
-		/// Reads exactly 250 records. A shorter file raises EndOfStreamException, which is an
-		/// IOException, so the whole table resets to the defaults.
+		/// Reads every record that Save wrote. An empty or cut-off file raises EndOfStreamException,
+		/// which is an IOException, so the whole table resets to the defaults.
 		/// </summary>
 		private void Load(string fileName)
 		{
@@ -85,14 +85,15 @@ namespace PunkMan.Game
 			this.items.Clear();
 			try
 			{
-				BinaryReader binaryReader = new BinaryReader(new FileStream(fileName, FileMode.Open));
-				for (int i = 0; i < 250; i++)
+				// The file is closed on a failed read too, or Save could not write it again.
+				using (BinaryReader binaryReader = new BinaryReader(new FileStream(fileName, FileMode.Open)))
+				do
 				{
 					TopScore.TopScoreItem topScoreItem = new TopScore.TopScoreItem();
 					topScoreItem.Load(binaryReader);
 					this.items.Add(topScoreItem);
 				}
-				binaryReader.Close();
+				while (binaryReader.BaseStream.Position < binaryReader.BaseStream.Length);
 			}
 			catch (IOException)
 			{
@@ -204,7 +205,7 @@ namespace PunkMan.Game
 				}
 				TopScore.TopScoreItem topScoreItem = (TopScore.TopScoreItem)this.items[index];
 				this.font.DrawText(null, index + 1 + ": " + topScoreItem.Name, new System.Drawing.Rectangle(10, 20 * this.owner.Height / 600 + num * 20 + 20, 100, 100), DrawTextFormat.None, System.Drawing.Color.LightGreen);
-				this.font.DrawText(null, topScoreItem.Score + "", new System.Drawing.Rectangle(400, 20 * this.owner.Height / 600 + num * 20, 100, 100), DrawTextFormat.Right, System.Drawing.Color.LightGreen);
+				this.font.DrawText(null, topScoreItem.Score + "", new System.Drawing.Rectangle(400, 20 * this.owner.Height / 600 + num * 20 + 20, 100, 100), DrawTextFormat.Right, System.Drawing.Color.LightGreen);
 				num++;
 			}
 			if (this.capture)
