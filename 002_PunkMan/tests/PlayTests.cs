@@ -10,11 +10,11 @@ namespace PunkMan.Tests
 {
 	/// <summary>
 	/// The shipped levels: level1 is
-	///   #######   y=4
-	///   #S.r.a#   y=3
-	///   #.###.#   y=2
-	///   #..M.E#   y=1
-	///   #######   y=0
+	///   #########   y=4
+	///   #S.r.a.E#   y=3
+	///   #.#####.#   y=2
+	///   #M......#   y=1
+	///   #########   y=0
 	/// and level2 holds two rums and two absinths, drink enough for delirium.
 	/// </summary>
 	public class PlayTests
@@ -92,8 +92,8 @@ namespace PunkMan.Tests
 				game.RunGame(LevelsListedOutOfNameOrder());
 				ended.Set();
 				keys.Join();
-				Assert.Equal(7, first.DataWidth);
-				Assert.Equal(9, second.DataWidth);
+				Assert.Equal(new Point(7, 3), first.FindEndPoint());
+				Assert.Equal(new Point(7, 1), second.FindEndPoint());
 			}
 		}
 
@@ -148,7 +148,7 @@ namespace PunkMan.Tests
 			using (GameWindow window = new GameWindow())
 			{
 				Player player = Load(window.Game, "level1.pmm");
-				player.MapPosition = new Point(5, 1);
+				player.MapPosition = new Point(7, 3);
 				player.Render();
 				Assert.True(Game.Game.running);
 
@@ -156,7 +156,7 @@ namespace PunkMan.Tests
 				player.Render();
 				player.MapPosition = new Point(5, 3);
 				player.Render();
-				player.MapPosition = new Point(5, 1);
+				player.MapPosition = new Point(7, 3);
 				player.Render();
 				Assert.False(Game.Game.running);
 			}
@@ -176,7 +176,7 @@ namespace PunkMan.Tests
 				Assert.Contains("Attack", window.Log);
 				Assert.Equal(4, player.Lives);
 				Assert.Equal(new Point(1, 3), player.MapPosition);
-				Assert.Equal(new Point(3, 1), Entities(window.Game).Monsters[0].MapPosition);
+				Assert.Equal(new Point(1, 1), Entities(window.Game).Monsters[0].MapPosition);
 				Assert.True(Game.Game.running);
 			}
 		}
@@ -249,14 +249,12 @@ namespace PunkMan.Tests
 			using (GameWindow window = new GameWindow())
 			{
 				Player player = Load(window.Game, "level1.pmm");
-				player.MapPosition = new Point(1, 1);
 				Monster monster = Entities(window.Game).Monsters[0];
 				monster.Render();
-				Assert.Equal(-1f, monster.Direction.X);
+				Assert.Equal(1f, monster.Direction.Z);
 
 				window.Game.ResetMap();
 				Field.Set(player, "c2h5oh", 100);
-				player.MapPosition = new Point(1, 1);
 				monster = Entities(window.Game).Monsters[0];
 				monster.Render();
 				Assert.Equal(1f, monster.Direction.X);
