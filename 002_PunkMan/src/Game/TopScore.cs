@@ -87,13 +87,15 @@ namespace PunkMan.Game
 			{
 				// The file is closed on a failed read too, or Save could not write it again.
 				using (BinaryReader binaryReader = new BinaryReader(new FileStream(fileName, FileMode.Open)))
-				do
 				{
-					TopScore.TopScoreItem topScoreItem = new TopScore.TopScoreItem();
-					topScoreItem.Load(binaryReader);
-					this.items.Add(topScoreItem);
+					do
+					{
+						TopScore.TopScoreItem topScoreItem = new TopScore.TopScoreItem();
+						topScoreItem.Load(binaryReader);
+						this.items.Add(topScoreItem);
+					}
+					while (binaryReader.BaseStream.Position < binaryReader.BaseStream.Length);
 				}
-				while (binaryReader.BaseStream.Position < binaryReader.BaseStream.Length);
 			}
 			catch (IOException)
 			{
