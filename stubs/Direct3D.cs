@@ -147,11 +147,6 @@ namespace Microsoft.DirectX.Direct3D
 		public Material Material { get; set; }
 		public VertexFormats VertexFormat { get; set; }
 
-		public PresentParameters PresentationParameters
-		{
-			get { return presentParams; }
-		}
-
 		public Device(int adapter, DeviceType deviceType, Control renderWindow, CreateFlags behaviorFlags, PresentParameters presentationParameters)
 		{
 			window = renderWindow;

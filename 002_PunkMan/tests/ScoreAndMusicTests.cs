@@ -144,7 +144,7 @@ namespace PunkMan.Tests
 				TextureManager textures = Field.Get<TextureManager>(window.Game, "texMgr");
 				Field.Set(window.Game, "fullscreen", true);
 				typeof(Game.Game).GetMethod("SwitchFullscreen", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(window.Game, null);
-				Assert.False(display.PresentationParameters.Windowed);
+				Assert.False(Field.Get<Microsoft.DirectX.Direct3D.PresentParameters>(display, "presentParams").Windowed);
 				Assert.NotSame(textures, Field.Get<TextureManager>(window.Game, "texMgr"));
 				Assert.Contains("fullscreen switch", window.Log);
 			}
