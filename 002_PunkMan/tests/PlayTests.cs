@@ -4,7 +4,6 @@ using System.IO;
 using System.Threading;
 using PunkMan.Game;
 using Xunit;
-using D3DDevice = Microsoft.DirectX.Direct3D.Device;
 
 namespace PunkMan.Tests
 {
@@ -32,11 +31,11 @@ namespace PunkMan.Tests
 		/// <summary>
 		/// The player and the level joined as PlayLevel and LoadMap join them.
 		/// </summary>
-		static Player Load(Game.Game game, string level)
+		static Player Load(GameWindow window, string level)
 		{
-			Player player = new Player(game, Field.Get<D3DDevice>(game, "display"), PunkModel);
-			Field.Set(game, "punker", player);
-			game.LoadMap(Level(level));
+			Player player = new Player(window.Game, window.Display, PunkModel);
+			Field.Set(window.Game, "punker", player);
+			window.Game.LoadMap(Level(level));
 			return player;
 		}
 
@@ -124,7 +123,7 @@ namespace PunkMan.Tests
 		{
 			using (GameWindow window = new GameWindow())
 			{
-				Player player = Load(window.Game, "level1.pmm");
+				Player player = Load(window, "level1.pmm");
 				Map map = MapOf(window.Game);
 				Assert.Equal(2, map.PickableItemCount());
 
@@ -147,7 +146,7 @@ namespace PunkMan.Tests
 		{
 			using (GameWindow window = new GameWindow())
 			{
-				Player player = Load(window.Game, "level1.pmm");
+				Player player = Load(window, "level1.pmm");
 				player.MapPosition = new Point(7, 3);
 				player.Render();
 				Assert.True(Game.Game.running);
@@ -167,7 +166,7 @@ namespace PunkMan.Tests
 		{
 			using (GameWindow window = new GameWindow())
 			{
-				Player player = Load(window.Game, "level1.pmm");
+				Player player = Load(window, "level1.pmm");
 				Monster monster = Entities(window.Game).Monsters[0];
 				player.MapPosition = new Point(2, 3);
 				monster.MapPosition = new Point(2, 3);
@@ -186,7 +185,7 @@ namespace PunkMan.Tests
 		{
 			using (GameWindow window = new GameWindow())
 			{
-				Player player = Load(window.Game, "level1.pmm");
+				Player player = Load(window, "level1.pmm");
 				Field.Set(player, "lives", 1);
 				Monster monster = Entities(window.Game).Monsters[0];
 				monster.MapPosition = player.MapPosition;
@@ -201,7 +200,7 @@ namespace PunkMan.Tests
 		{
 			using (GameWindow window = new GameWindow())
 			{
-				Player player = Load(window.Game, "level2.pmm");
+				Player player = Load(window, "level2.pmm");
 				foreach (Point bottle in new[] { new Point(3, 3), new Point(5, 3), new Point(7, 3), new Point(1, 1) })
 				{
 					player.MapPosition = bottle;
@@ -224,7 +223,7 @@ namespace PunkMan.Tests
 		{
 			using (GameWindow window = new GameWindow())
 			{
-				Player player = Load(window.Game, "level2.pmm");
+				Player player = Load(window, "level2.pmm");
 				foreach (Point bottle in new[] { new Point(3, 3), new Point(5, 3), new Point(7, 3) })
 				{
 					player.MapPosition = bottle;
@@ -248,7 +247,7 @@ namespace PunkMan.Tests
 		{
 			using (GameWindow window = new GameWindow())
 			{
-				Player player = Load(window.Game, "level1.pmm");
+				Player player = Load(window, "level1.pmm");
 				Monster monster = Entities(window.Game).Monsters[0];
 				monster.Render();
 				Assert.Equal(1f, monster.Direction.Z);
@@ -268,8 +267,7 @@ namespace PunkMan.Tests
 			{
 				Field.Set(window.Game, "__frames", 600);
 				Field.Set(window.Game, "__lastFpsTime", Environment.TickCount - 6000);
-				float fps = (float)typeof(Game.Game).GetMethod("FPS", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(window.Game, null);
-				Assert.Equal(100f, fps);
+				Assert.Equal(100f, (float)Field.Call(window.Game, "FPS"));
 			}
 		}
 

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Threading;
 using PunkMan.Game;
 using Xunit;
-using D3DDevice = Microsoft.DirectX.Direct3D.Device;
-using KeyboardDevice = Microsoft.DirectX.DirectInput.Device;
 
 namespace PunkMan.Tests
 {
@@ -14,9 +12,9 @@ namespace PunkMan.Tests
 	{
 		static readonly string TableFile = Game.Game.GetDataFilePath("hall-of-fame.dat");
 
-		static TopScore NewTable(Game.Game game)
+		static TopScore NewTable(GameWindow window)
 		{
-			return new TopScore(game, Field.Get<D3DDevice>(game, "display"), Field.Get<KeyboardDevice>(game, "keyboard"));
+			return new TopScore(window.Game, window.Display, window.Keyboard);
 		}
 
 		/// <summary>
@@ -37,12 +35,12 @@ namespace PunkMan.Tests
 			File.Delete(TableFile);
 			using (GameWindow window = new GameWindow())
 			{
-				TopScore table = NewTable(window.Game);
+				TopScore table = NewTable(window);
 				table.Put("ZED", 2455);
 				table.Store();
 				string[] stored = Rows(table);
 				Assert.Equal(11, stored.Length);
-				Assert.Equal(stored, Rows(NewTable(window.Game)));
+				Assert.Equal(stored, Rows(NewTable(window)));
 			}
 		}
 
@@ -52,7 +50,7 @@ namespace PunkMan.Tests
 			File.Delete(TableFile);
 			using (GameWindow window = new GameWindow())
 			{
-				TopScore table = NewTable(window.Game);
+				TopScore table = NewTable(window);
 				Assert.Equal(2410, table.MinScore());
 				table.Put("ZED", 2455);
 				table.Put("TIE", 2450);
@@ -71,9 +69,9 @@ namespace PunkMan.Tests
 			using (GameWindow window = new GameWindow())
 			{
 				File.WriteAllBytes(TableFile, new byte[] { 3, (byte)'Z', (byte)'E', (byte)'D', 1, 2 });
-				Assert.Equal(Defaults, Rows(NewTable(window.Game)));
+				Assert.Equal(Defaults, Rows(NewTable(window)));
 				File.WriteAllBytes(TableFile, new byte[0]);
-				Assert.Equal(Defaults, Rows(NewTable(window.Game)));
+				Assert.Equal(Defaults, Rows(NewTable(window)));
 			}
 			File.Delete(TableFile);
 		}
@@ -83,7 +81,7 @@ namespace PunkMan.Tests
 		{
 			using (GameWindow window = new GameWindow())
 			{
-				TopScore table = NewTable(window.Game);
+				TopScore table = NewTable(window);
 				Func<string> typed = () => Field.Get<string>(table, "capString");
 				ManualResetEventSlim done = new ManualResetEventSlim();
 				Thread keys = Keys.Press(
@@ -104,7 +102,7 @@ namespace PunkMan.Tests
 		{
 			using (GameWindow window = new GameWindow())
 			{
-				TopScore table = NewTable(window.Game);
+				TopScore table = NewTable(window);
 				ManualResetEventSlim back = new ManualResetEventSlim();
 				Thread keys = Keys.Press(
 					Keys.Hold("Down", () => Field.Get<int>(table, "active") == 1),
@@ -140,11 +138,10 @@ namespace PunkMan.Tests
 		{
 			using (GameWindow window = new GameWindow())
 			{
-				D3DDevice display = Field.Get<D3DDevice>(window.Game, "display");
 				TextureManager textures = Field.Get<TextureManager>(window.Game, "texMgr");
 				Field.Set(window.Game, "fullscreen", true);
-				typeof(Game.Game).GetMethod("SwitchFullscreen", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(window.Game, null);
-				Assert.False(Field.Get<Microsoft.DirectX.Direct3D.PresentParameters>(display, "presentParams").Windowed);
+				Field.Call(window.Game, "SwitchFullscreen");
+				Assert.False(Field.Get<Microsoft.DirectX.Direct3D.PresentParameters>(window.Display, "presentParams").Windowed);
 				Assert.NotSame(textures, Field.Get<TextureManager>(window.Game, "texMgr"));
 				Assert.Contains("fullscreen switch", window.Log);
 			}

@@ -3,8 +3,6 @@ using System.IO;
 using System.Threading;
 using PunkMan.Game;
 using Xunit;
-using D3DDevice = Microsoft.DirectX.Direct3D.Device;
-using KeyboardDevice = Microsoft.DirectX.DirectInput.Device;
 
 namespace PunkMan.Tests
 {
@@ -34,7 +32,7 @@ namespace PunkMan.Tests
 		{
 			using (GameWindow window = new GameWindow())
 			{
-				Menu menu = NewMenu(window.Game);
+				Menu menu = new Menu(window.Game, window.Display, window.Keyboard);
 				ManualResetEventSlim picked = new ManualResetEventSlim();
 				Thread keys = Keys.Press(
 					Keys.Hold("Down", () => Field.Get<int>(menu, "active") == 1),
@@ -51,7 +49,7 @@ namespace PunkMan.Tests
 		{
 			using (GameWindow window = new GameWindow())
 			{
-				Menu menu = NewMenu(window.Game);
+				Menu menu = new Menu(window.Game, window.Display, window.Keyboard);
 				ManualResetEventSlim left = new ManualResetEventSlim();
 				Thread keys = Keys.Press(
 					Keys.Hold("Up", () => Field.Get<int>(menu, "active") == 2),
@@ -81,11 +79,6 @@ namespace PunkMan.Tests
 			{
 				File.Move(hud + ".away", hud);
 			}
-		}
-
-		static Menu NewMenu(Game.Game game)
-		{
-			return new Menu(game, Field.Get<D3DDevice>(game, "display"), Field.Get<KeyboardDevice>(game, "keyboard"));
 		}
 	}
 }

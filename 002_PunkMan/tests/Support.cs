@@ -26,6 +26,14 @@ namespace PunkMan.Tests
 			Find(owner, name).SetValue(owner, value);
 		}
 
+		/// <summary>
+		/// Calls a private method that takes no arguments.
+		/// </summary>
+		public static object Call(object owner, string method)
+		{
+			return owner.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(owner, null);
+		}
+
 		static FieldInfo Find(object owner, string name)
 		{
 			for (Type t = owner.GetType(); t != null; t = t.BaseType)
@@ -109,6 +117,16 @@ namespace PunkMan.Tests
 			Game = new Game.Game(showFps);
 			Assert.True(Game.Init());
 			Game.Show();
+		}
+
+		public Microsoft.DirectX.Direct3D.Device Display
+		{
+			get { return Field.Get<Microsoft.DirectX.Direct3D.Device>(Game, "display"); }
+		}
+
+		public Microsoft.DirectX.DirectInput.Device Keyboard
+		{
+			get { return Field.Get<Microsoft.DirectX.DirectInput.Device>(Game, "keyboard"); }
 		}
 
 		public string Log
