@@ -1,8 +1,12 @@
 // Stand-in for Managed DirectX 9's Microsoft.DirectX.DirectInput keyboard: the keyboard state is
 // read from the X server (XQueryKeymap in libX11), which keys are down at that moment, with no
-// window messages needed, as DirectInput allows.
+// window messages needed, as DirectInput allows. The device samples the keymap about every
+// millisecond on a thread of its own, so a key that went down and up between two reads (a tap
+// shorter than a frame) reads as down once; taps between two reads are read one a read, in order.
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using System.Threading;
 
 namespace Microsoft.DirectX.DirectInput
 {
@@ -59,6 +63,12 @@ namespace Microsoft.DirectX.DirectInput
 		private static extern int XCloseDisplay(IntPtr display);
 
 		private IntPtr display;
+		private readonly byte[] now = new byte[32];
+		// Keys that went down and are not read yet, a stroke a read, oldest first. A key that goes
+		// down while the newest stroke's key is still held joins it (Alt+Return).
+		private readonly List<byte[]> strokes = new List<byte[]>();
+		private readonly Thread sampler;
+		private volatile bool sampling = true;
 
 		public Device(Guid deviceGuid)
 		{
@@ -67,6 +77,34 @@ namespace Microsoft.DirectX.DirectInput
 			display = XOpenDisplay(IntPtr.Zero);
 			if (display == IntPtr.Zero)
 				throw new InvalidOperationException("No X display to read the keyboard from.");
+			XQueryKeymap(display, now);
+			sampler = new Thread(delegate() { while (sampling) { Sample(); Thread.Sleep(1); } });
+			sampler.IsBackground = true;
+			sampler.Start();
+		}
+
+		private void Sample()
+		{
+			byte[] keys = new byte[32];
+			XQueryKeymap(display, keys);
+			lock (strokes)
+			{
+				byte[] newest = strokes.Count > 0 ? strokes[strokes.Count - 1] : null;
+				byte[] wentDown = new byte[32];
+				bool anyDown = false, held = false;
+				for (int i = 0; i < keys.Length; i++)
+				{
+					wentDown[i] = (byte)(keys[i] & ~now[i]);
+					anyDown |= wentDown[i] != 0;
+					held |= newest != null && (newest[i] & keys[i]) != 0;
+					now[i] = keys[i];
+				}
+				if (anyDown && held)
+					for (int i = 0; i < keys.Length; i++)
+						newest[i] |= wentDown[i];
+				else if (anyDown)
+					strokes.Add(wentDown);
+			}
 		}
 
 		public void Acquire()
@@ -78,12 +116,26 @@ namespace Microsoft.DirectX.DirectInput
 		}
 
 		/// <summary>
-		/// X keycodes 9 to 96 are the scan code plus 8; the arrows and Delete have codes of their own.
+		/// The oldest stroke not read yet, and the keys held now that no later stroke holds. X keycodes
+		/// 9 to 96 are the scan code plus 8; the arrows and Delete have codes of their own.
 		/// </summary>
 		public KeyboardState GetCurrentKeyboardState()
 		{
 			byte[] keys = new byte[32];
-			XQueryKeymap(display, keys);
+			lock (strokes)
+			{
+				byte[] oldest = new byte[32], later = new byte[32];
+				if (strokes.Count > 0)
+				{
+					oldest = strokes[0];
+					strokes.RemoveAt(0);
+				}
+				foreach (byte[] stroke in strokes)
+					for (int i = 0; i < later.Length; i++)
+						later[i] |= stroke[i];
+				for (int i = 0; i < keys.Length; i++)
+					keys[i] = (byte)(oldest[i] | (now[i] & ~later[i]));
+			}
 			bool[] down = new bool[256];
 			for (int keycode = 9; keycode < 256; keycode++)
 			{
@@ -107,6 +159,8 @@ namespace Microsoft.DirectX.DirectInput
 
 		public void Dispose()
 		{
+			sampling = false;
+			sampler.Join();
 			if (display != IntPtr.Zero)
 				XCloseDisplay(display);
 			display = IntPtr.Zero;
