@@ -9,11 +9,11 @@ namespace PunkMan.Tests
 {
 	/// <summary>
 	/// The shipped levels: level1 is
-	///   #########   y=4
-	///   #S.r.a.E#   y=3
-	///   #.#####.#   y=2
-	///   #M......#   y=1
-	///   #########   y=0
+	///   #############   y=4
+	///   #S.r.a.E#####   y=3
+	///   #.#####.#####   y=2
+	///   #..........M#   y=1
+	///   #############   y=0
 	/// and level2 holds two rums and two absinths, drink enough for delirium.
 	/// </summary>
 	public class PlayTests
@@ -175,7 +175,7 @@ namespace PunkMan.Tests
 				Assert.Contains("Attack", window.Log);
 				Assert.Equal(4, player.Lives);
 				Assert.Equal(new Point(1, 3), player.MapPosition);
-				Assert.Equal(new Point(1, 1), Entities(window.Game).Monsters[0].MapPosition);
+				Assert.Equal(new Point(11, 1), Entities(window.Game).Monsters[0].MapPosition);
 				Assert.True(Game.Game.running);
 			}
 		}
@@ -249,12 +249,14 @@ namespace PunkMan.Tests
 			{
 				Player player = Load(window, "level1.pmm");
 				Monster monster = Entities(window.Game).Monsters[0];
+				monster.MapPosition = new Point(1, 1);
 				monster.Render();
 				Assert.Equal(1f, monster.Direction.Z);
 
 				window.Game.ResetMap();
 				Field.Set(player, "c2h5oh", 100);
 				monster = Entities(window.Game).Monsters[0];
+				monster.MapPosition = new Point(1, 1);
 				monster.Render();
 				Assert.Equal(1f, monster.Direction.X);
 			}
