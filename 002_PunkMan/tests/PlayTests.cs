@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Threading;
+using Microsoft.DirectX.Direct3D;
 using PunkMan.Game;
 using Xunit;
 
@@ -119,6 +120,26 @@ namespace PunkMan.Tests
 		}
 
 		[Fact]
+		public void LevelIsDrawnInTheWindowsAspectWithAWholeTextureOnEachFace()
+		{
+			using (GameWindow window = new GameWindow())
+			{
+				Load(window, "level1.pmm");
+				Field.Call(window.Game, "SetupMatrices");
+				Microsoft.DirectX.Matrix projection = window.Display.Transform.Projection;
+				Assert.Equal((float)window.Game.Width / window.Game.Height, projection.M22 / projection.M11, 3);
+
+				// A strip's first and last vertex are opposite corners of the face.
+				CustomVertex.PositionNormalTextured[] v = (CustomVertex.PositionNormalTextured[])Field.Get<VertexBuffer>(MapOf(window.Game), "vertexBuffer").Lock(0, LockFlags.None);
+				for (int face = 0; face < 6; face++)
+				{
+					Assert.Equal(v[face * 4 + 1].Tu + v[face * 4 + 2].Tu, v[face * 4].Tu + v[face * 4 + 3].Tu);
+					Assert.Equal(v[face * 4 + 1].Tv + v[face * 4 + 2].Tv, v[face * 4].Tv + v[face * 4 + 3].Tv);
+				}
+			}
+		}
+
+		[Fact]
 		public void RumAndAbsinthAreDrunkAndGone()
 		{
 			using (GameWindow window = new GameWindow())
@@ -207,6 +228,8 @@ namespace PunkMan.Tests
 					player.Render();
 				}
 				Assert.True(player.Delirium);
+				ParticleSystem particles = Field.Get<ParticleSystem>(player, "blitkomet");
+				Assert.Same(Field.Get<VertexBuffer>(particles, "vb"), Field.Get<VertexBuffer>(window.Display, "streamSource"));
 
 				Monster monster = Entities(window.Game).Monsters[0];
 				monster.MapPosition = player.MapPosition;

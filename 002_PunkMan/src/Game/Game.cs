@@ -279,7 +279,7 @@ namespace PunkMan.Game
 				new Vector3(0.0f, 1.0f, 0.0f)
 				);
 			// The height guard prevents a division by zero while the window is minimised.
-			float aspect = (Width / (Height > 0 ? Height : 1));
+			float aspect = ((float)Width / (Height > 0 ? Height : 1));
 			display.Transform.Projection = Matrix.PerspectiveFovLH(
 				(float)Math.PI / 4,	// 45 degree
 				aspect,			//aspect ratio

@@ -218,8 +218,8 @@ namespace PunkMan.Game
 			Vector2[] textures = new Vector2[4];
 			textures[0] = new Vector2( 0, 0 );
 			textures[1] = new Vector2( 0, 1 );
-			textures[2] = new Vector2( 1, 1 );
-			textures[3] = new Vector2( 1, 0 );
+			textures[2] = new Vector2( 1, 0 );
+			textures[3] = new Vector2( 1, 1 );
 			// Загружаем вершину в буфер
 			int[] boxCorners = new int[] {
 				0, 1, 3, 2, // нижняя грань
@@ -229,8 +229,8 @@ namespace PunkMan.Game
 				0, 3, 4, 7, // грань слева
 				4, 5, 7, 6  // грань наверху
 			};									
-			// Texture corners go 0,0 / 0,1 / 1,1 / 1,0 in strip order, giving each face the whole
-			// texture.
+			// Texture corners go 0,0 / 0,1 / 1,0 / 1,1 in strip order, where the first and the last
+			// vertex are opposite corners, giving each face the whole texture.
 			for( int i=0; i<6; ++i )
 				for( int j=0; j<4; ++j )
 				{

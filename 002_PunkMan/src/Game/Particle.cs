@@ -48,6 +48,8 @@ namespace PunkMan.Game
 			world.M31 = (world.M32 = 0f);
 			this.dev.Transform.World = world;
 			this.dev.SetTexture(0, this.tex);
+			this.dev.SetStreamSource(0, this.vb, 0);
+			this.dev.VertexFormat = Microsoft.DirectX.Direct3D.CustomVertex.PositionNormalTextured.Format;
 			this.dev.DrawPrimitives(Microsoft.DirectX.Direct3D.PrimitiveType.TriangleStrip, 0, 2);
 			// Restores the caller's world transform for later draws.
 			this.dev.Transform.World = world2;
