@@ -21,7 +21,9 @@ namespace PunkMan.Tests
 			map.Save(file);
 
 			Map loaded = new Map(1, 1);
-			loaded.Load(file);
+			// Load only reads, so another reader may hold the file open.
+			using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+				loaded.Load(file);
 			File.Delete(file);
 			Assert.Equal(4, loaded.DataWidth);
 			Assert.Equal(3, loaded.DataHeight);

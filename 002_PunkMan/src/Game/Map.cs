@@ -122,20 +122,22 @@ namespace PunkMan.Game
 			// File layout: width and height as Int32, then per cell column by column (x outer) a
 			// Boolean walkable flag, an Int32 texture index and an Int32 entity code, matching
 			// Save.
-			BinaryReader reader = new BinaryReader(
-				new FileStream( fileName, FileMode.Open ) );
-			dataWidth = reader.ReadInt32();
-			dataHeight = reader.ReadInt32();
-			data = new MapCell[dataWidth, dataHeight];
-			for( int x=0; x<dataWidth; ++x )
-				for( int y=0; y<dataHeight; y++ )
-				{
-					data[x,y] = new MapCell();
-					data[x,y].Walkable = reader.ReadBoolean();
-					data[x,y].Index = reader.ReadInt32();
-					data[x,y].Entity = (MapCell.EntityType)(reader.ReadInt32());
-				}
-			reader.Close();
+			// Opened for reading only, and closed on a failed read too.
+			using( BinaryReader reader = new BinaryReader(
+				new FileStream( fileName, FileMode.Open, FileAccess.Read ) ) )
+			{
+				dataWidth = reader.ReadInt32();
+				dataHeight = reader.ReadInt32();
+				data = new MapCell[dataWidth, dataHeight];
+				for( int x=0; x<dataWidth; ++x )
+					for( int y=0; y<dataHeight; y++ )
+					{
+						data[x,y] = new MapCell();
+						data[x,y].Walkable = reader.ReadBoolean();
+						data[x,y].Index = reader.ReadInt32();
+						data[x,y].Entity = (MapCell.EntityType)(reader.ReadInt32());
+					}
+			}
 		}
 		/// <summary>
 		/// Сохранение карты в файл
@@ -143,18 +145,20 @@ namespace PunkMan.Game
 		/// <param name="fileName">Имя файла</param>
 		public void Save( string fileName )
 		{
-			BinaryWriter writer = new BinaryWriter(
-				new FileStream( fileName, FileMode.Create ) );
-			writer.Write( dataWidth );
-			writer.Write( dataHeight );
-			for( int x=0; x<dataWidth; ++x )
-				for( int y=0; y<dataHeight; y++ )
-				{
-					writer.Write( data[x,y].Walkable );
-					writer.Write( data[x,y].Index );
-					writer.Write( (int)(data[x,y].Entity) );
-				}
-			writer.Close();
+			// Closed on a failed write too.
+			using( BinaryWriter writer = new BinaryWriter(
+				new FileStream( fileName, FileMode.Create ) ) )
+			{
+				writer.Write( dataWidth );
+				writer.Write( dataHeight );
+				for( int x=0; x<dataWidth; ++x )
+					for( int y=0; y<dataHeight; y++ )
+					{
+						writer.Write( data[x,y].Walkable );
+						writer.Write( data[x,y].Index );
+						writer.Write( (int)(data[x,y].Entity) );
+					}
+			}
 		}
 
 		/// <summary>
