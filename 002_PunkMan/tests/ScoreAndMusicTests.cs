@@ -130,6 +130,7 @@ namespace PunkMan.Tests
 				jukebox.Next();
 				jukebox.Next();
 				Assert.Equal(0, Field.Get<int>(jukebox, "itemNo"));
+				new Jukebox().Stop();
 			}
 		}
 

@@ -96,7 +96,7 @@ namespace PunkMan.Game
 		/// </summary>
 		public void Prev()
 		{
-			// Prev, Next and Stop assume Play has already created playback and throw otherwise.
+			// Prev and Next assume Play has already created playback and throw otherwise.
 			if( playback.Playing )
 				playback.Stop();
 			itemNo--;
@@ -128,7 +128,7 @@ namespace PunkMan.Game
 		/// </summary>
 		public void Stop()
 		{
-			if( playback.Playing )
+			if( playback != null && playback.Playing )
 				playback.Stop();
 		}
 
