@@ -100,6 +100,8 @@ namespace PunkMan.Game
 
 		bool fullscreen;
 		bool __fullscreen;
+		bool __switchKey;
+		bool __musicKey;
 
 		public delegate void GameEventHandler(object sender, int x, int y);
 
@@ -379,20 +381,24 @@ namespace PunkMan.Game
 			{
 				return false;
 			}
-			// This is polled every frame, so holding the key toggles fullscreen once per frame.
-			if((state[Key.Return] && state[Key.LeftAlt])|| state[Key.F])
+			// This is polled every frame, so the switch and the track keys act only when they were
+			// up at the previous poll: one press, one switch or one track.
+			bool switchKey=(state[Key.Return] && state[Key.LeftAlt])|| state[Key.F];
+			if(switchKey && !__switchKey)
 			{
 				fullscreen=!fullscreen;
 				SwitchFullscreen();
 			}
-			if(state[Key.N])
+			__switchKey=switchKey;
+			if(state[Key.N] && !__musicKey)
 			{
 				jukebox.Next();
 			}
-			else if(state[Key.M])
+			else if(state[Key.M] && !__musicKey)
 			{
 				jukebox.Prev();
 			}
+			__musicKey=state[Key.N] || state[Key.M];
 			return true;
 		}
 
