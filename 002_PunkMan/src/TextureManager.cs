@@ -17,20 +17,22 @@ namespace PunkMan
 		public TextureManager(Device dev, string path)
 		{
 			this.dev = dev;
-			// Each line of texture.list names a file relative to path.
-			StreamReader streamReader = new StreamReader(new FileStream(path + "\\texture.list", FileMode.Open));
 			Collection<Texture> collection = new Collection<Texture>();
-			while (!streamReader.EndOfStream)
+			// Each line of texture.list names a file relative to path. The list is closed when a
+			// texture fails to load too.
+			using (StreamReader streamReader = new StreamReader(new FileStream(path + "\\texture.list", FileMode.Open)))
 			{
-				string text = path + "\\" + streamReader.ReadLine();
-				// Missing files are skipped, so an index passed to Activate counts only the files
-				// that exist, not the lines of the list.
-				if (File.Exists(text))
+				while (!streamReader.EndOfStream)
 				{
-					collection.Add(TextureLoader.FromFile(dev, text));
+					string text = path + "\\" + streamReader.ReadLine();
+					// Missing files are skipped, so an index passed to Activate counts only the files
+					// that exist, not the lines of the list.
+					if (File.Exists(text))
+					{
+						collection.Add(TextureLoader.FromFile(dev, text));
+					}
 				}
 			}
-			streamReader.Close();
 			this.textureList = new Texture[collection.Count];
 			for (int i = 0; i < collection.Count; i++)
 			{

@@ -397,6 +397,7 @@ namespace PunkMan.Game
 					dev.SetTexture( 0, tex[i] );
 				mesh.DrawSubset( i );
 			}
+			dev.Transform.World = oldTransform;
 		}
 	}
 }

@@ -989,6 +989,7 @@ namespace PunkMan.Game
 					if(!game.Init())
 					{
 						System.Windows.Forms.MessageBox.Show("Initialization failed");
+						LogFile.Close();
 						return;
 					}
 

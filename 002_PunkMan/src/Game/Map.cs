@@ -385,11 +385,10 @@ namespace PunkMan.Game
 		/// <returns>Точка игровой карты</returns>
 		public static Point Convert( Vector3 v )
 		{
-			// The integer cast truncates toward zero before halving, so x from -1.9 to 3.9 gives
-			// cell 0 and 4.0 gives 2; positions are taken at the cell's left edge rather than its
-			// centre.
-			int x = (int)(v.X) / 2;
-			int y = (int)(v.Z) / 2;
+			// Cell n spans n*2-1 to n*2+1, as its cube does, so x from -1 to 0.9 gives cell 0 and
+			// 1.0 to 2.9 gives 1.
+			int x = (int)Math.Floor( (v.X + 1) / 2 );
+			int y = (int)Math.Floor( (v.Z + 1) / 2 );
 			return new Point( x, y );
 		}
 		/// <summary>

@@ -128,10 +128,17 @@ namespace PunkMan.Game
 
 			dev.Transform.World = Matrix.Identity;
 			dev.Transform.View = Matrix.Identity;
-			// The quad spans only 0..1 in this projection, so the background covers a one-pixel
-			// area; menu text is drawn in screen pixels by the font and does not use this
+			// The unit background quad is scaled to the window and shifted by half its size, as the
+			// HUD is; menu text is drawn in screen pixels by the font and does not use this
 			// transform.
 			dev.Transform.Projection = Matrix.OrthoLH( owner.Width, owner.Height, 0, 1 );
+			Matrix m = Matrix.Scaling( owner.Width, owner.Height, 1.0f );
+			m.Multiply( Matrix.Translation( -owner.Width/2, -owner.Height/2, 0 ) );
+			dev.Transform.World = m;
+			dev.SetTexture( 0, tex );
+			dev.SetStreamSource( 0, vb, 0 );
+			dev.VertexFormat = CustomVertex.PositionNormalTextured.Format;
+			dev.DrawPrimitives( PrimitiveType.TriangleStrip, 0, 2 );
 
 			for( int i=0; i<items.Length; ++i)
 				font.DrawText( null, items[i],

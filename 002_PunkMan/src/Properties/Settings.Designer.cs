@@ -21,6 +21,9 @@ namespace PunkMan.Properties {
                             System.Threading.Monitor.Exit(m_SyncObject);
                         }
                     }
+                    else {
+                        System.Threading.Monitor.Exit(m_SyncObject);
+                    }
                 }
                 return m_Value;
             }
