@@ -235,26 +235,26 @@ namespace PunkMan.Game
 
 			Device dev=(Device)sender;
 
-			ExtendedMaterial[] tex;
+			ExtendedMaterial[] extendedMaterials;
 
 			// The device comes from sender rather than the field, because this runs both from the
 			// constructor and from the DeviceReset event.
-			model = Mesh.FromFile(fileName,MeshFlags.Managed, dev, out tex);
+			model = Mesh.FromFile(fileName,MeshFlags.Managed, dev, out extendedMaterials);
 
 			// Both arrays are sized by the material count. Render draws subset i with texture i,
 			// so the indexes must stay aligned.
-			textureList = new Texture[tex.Length];
-			materialList = new Material[tex.Length];
+			textureList = new Texture[extendedMaterials.Length];
+			materialList = new Material[extendedMaterials.Length];
 
 			for(int i=0; i < textureList.Length; i++) 
 			{
-				materialList[i]=tex[i].Material3D;
+				materialList[i]=extendedMaterials[i].Material3D;
 
 				// A material without a texture file gets a null slot, and its subset is then drawn
 				// with no texture bound.
-				if(tex[i].TextureFilename!=null)
+				if(extendedMaterials[i].TextureFilename!=null)
 				{
-					textureList[i]=TextureLoader.FromFile(dev, prefix + tex[i].TextureFilename);
+					textureList[i]=TextureLoader.FromFile(dev, prefix + extendedMaterials[i].TextureFilename);
 				}
 				else
 				{

@@ -56,14 +56,14 @@ namespace PunkMan.Game
 		private string absinthFileName;
 
 		// Для метки завершения уровня
-		private Mesh markMesh;
-		private Material[] markMaterial = null;
-		private Texture[] markTexture = null;
-		private string markFileName;
-		private Mesh markMesh2;
-		private Material[] markMaterial2 = null;
-		private Texture[] markTexture2 = null;
-		private string markFileName2;
+		private Mesh incompleteMarkMesh;
+		private Material[] incompleteMarkMaterial = null;
+		private Texture[] incompleteMarkTexture = null;
+		private string incompleteMarkFileName;
+		private Mesh completeMarkMesh;
+		private Material[] completeMarkMaterial = null;
+		private Texture[] completeMarkTexture = null;
+		private string completeMarkFileName;
 		private Vector3 endMarkPosition;
 
 		/// <summary>
@@ -117,19 +117,19 @@ namespace PunkMan.Game
 			string path = fileName.Substring( 0, fileName.Length - fnLength );
 
 			// Создаем моделт
-			ExtendedMaterial[] md3Mtrls;
+			ExtendedMaterial[] extendedMaterials;
 			mesh = Mesh.FromFile( fileName, MeshFlags.SystemMemory,
-				dev, out md3Mtrls);
+				dev, out extendedMaterials);
 			// Materials and textures are indexed by subset number; a null texture marks a subset
 			// with no texture file.
-			tex = new Texture[md3Mtrls.Length];
-			mat = new Material[md3Mtrls.Length];
-			for( int i=0; i<md3Mtrls.Length; ++i )
+			tex = new Texture[extendedMaterials.Length];
+			mat = new Material[extendedMaterials.Length];
+			for( int i=0; i<extendedMaterials.Length; ++i )
 			{
-				mat[i] = md3Mtrls[i].Material3D;
+				mat[i] = extendedMaterials[i].Material3D;
 				// Загружаем текстуру
-				if( md3Mtrls[i].TextureFilename != null )
-					tex[i] = TextureLoader.FromFile( dev, path + md3Mtrls[i].TextureFilename );
+				if( extendedMaterials[i].TextureFilename != null )
+					tex[i] = TextureLoader.FromFile( dev, path + extendedMaterials[i].TextureFilename );
 				else
 					tex[i] = null;
 			}
@@ -171,10 +171,10 @@ namespace PunkMan.Game
 		/// <summary>
 		/// Создание маркера - завершения уровня
 		/// </summary>
-		private void CreateEndMark( string fileName, string fileName2 )
+		private void CreateEndMark( string incompleteFileName, string completeFileName )
 		{
-			markFileName = fileName;
-			markFileName2 = fileName2;
+			incompleteMarkFileName = incompleteFileName;
+			completeMarkFileName = completeFileName;
 			// Начальная загрузка модели
 			dev.DeviceReset += new EventHandler(OnResetDeviceEndMark );
 			OnResetDeviceEndMark( dev, null );
@@ -185,10 +185,10 @@ namespace PunkMan.Game
 		private void OnResetDeviceEndMark( object sender, EventArgs args )
 		{
 			// Создаем модельки
-			LoadModel( markFileName,
-				out markMesh, out markMaterial, out markTexture );
-			LoadModel( markFileName2,
-				out markMesh2, out markMaterial2, out markTexture2 );
+			LoadModel( incompleteMarkFileName,
+				out incompleteMarkMesh, out incompleteMarkMaterial, out incompleteMarkTexture );
+			LoadModel( completeMarkFileName,
+				out completeMarkMesh, out completeMarkMaterial, out completeMarkTexture );
 		}
 
 		/// <summary>
@@ -383,12 +383,12 @@ namespace PunkMan.Game
 			Matrix oldTransform = dev.Transform.World;
 			dev.Transform.World = Matrix.Translation( endMarkPosition );
 
-			// While any pickable item remains the first mark model is shown; once all are
-			// collected the second one is.
+			// While any pickable item remains the incomplete mark is shown; once all are
+			// collected the complete one is.
 			bool mapHasItem = map.HasItem();
-			Mesh mesh = mapHasItem ? markMesh : markMesh2;
-			Material[] mat = mapHasItem ? markMaterial : markMaterial2;
-			Texture[] tex = mapHasItem ? markTexture : markTexture2;
+			Mesh mesh = mapHasItem ? incompleteMarkMesh : completeMarkMesh;
+			Material[] mat = mapHasItem ? incompleteMarkMaterial : completeMarkMaterial;
+			Texture[] tex = mapHasItem ? incompleteMarkTexture : completeMarkTexture;
 			for( int i=0; i<mat.Length; ++i )
 			{
 				// A subset without a texture keeps whatever texture stage 0 had from the previous

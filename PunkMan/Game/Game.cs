@@ -132,7 +132,7 @@ namespace PunkMan.Game
 			this.sfx.Volume=-1500;
 
 			jukebox = new Jukebox();
-			jukebox.PlaylistFromDirector(GetDataFilePath("music"));
+			jukebox.PlaylistFromDirectory(GetDataFilePath("music"));
 			jukebox.Play();
 			jukebox.Volume=-1500;
 		}
@@ -443,7 +443,7 @@ namespace PunkMan.Game
 			OnCreateHUDVertexBuffer(vbHUD, null);
 
 			//create texture for the front
-			hudTexx = TextureLoader.FromFile(display, GetDataFilePath("artwork\\hud.png"));
+			hudTex = TextureLoader.FromFile(display, GetDataFilePath("artwork\\hud.png"));
 			hudTemplate = new Bitmap(GetDataFilePath("artwork\\hud.png").Replace('\\', Path.DirectorySeparatorChar));
 
 			hudPointTex = TextureLoader.FromFile(display, GetDataFilePath("artwork\\hud_point.png"));
@@ -543,7 +543,7 @@ namespace PunkMan.Game
 		/// <summary>
 		/// Texture of the front of the hud.
 		/// </summary>
-		Texture hudTexx;
+		Texture hudTex;
 
 		/// <summary>
 		/// Renders the player HUD
@@ -561,7 +561,7 @@ namespace PunkMan.Game
 			m.Multiply(Matrix.Translation(-Width/2,-Height/2,0));
 			display.Transform.World = m;
 
-			display.SetTexture(0, hudTexx);
+			display.SetTexture(0, hudTex);
 			display.TextureState[0].ColorOperation = TextureOperation.Modulate;
 			display.TextureState[0].ColorArgument1 = TextureArgument.TextureColor;
 			display.TextureState[0].ColorArgument2 = TextureArgument.Diffuse;

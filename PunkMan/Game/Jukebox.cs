@@ -148,7 +148,7 @@ namespace PunkMan.Game
 		/// Добавление в плейлист всех файлов, которые есть в заданной папке.
 		/// </summary>
 		/// <param name="dir"></param>
-		public void PlaylistFromDirector( string dir )
+		public void PlaylistFromDirectory( string dir )
 		{
 			DirectoryInfo di = new DirectoryInfo( dir );
 			FileInfo[] files = di.GetFiles();
