@@ -8,7 +8,7 @@ namespace PunkMan.Game
 		protected Player player;
 		protected Map map;
 		protected bool killed;
-		private Game.GameEventHandler attack;
+		public event Game.GameEventHandler OnAttack;
 		public bool Killed
 		{
 			get
@@ -52,47 +52,21 @@ namespace PunkMan.Game
 			}
 			return false;
 		}
-		public event Game.GameEventHandler OnAttack
-		{
-			add
-			{
-				Game.GameEventHandler gameEventHandler = this.attack;
-				Game.GameEventHandler gameEventHandler2;
-				do
-				{
-					gameEventHandler2 = gameEventHandler;
-					gameEventHandler = System.Threading.Interlocked.CompareExchange<Game.GameEventHandler>(ref this.attack, (Game.GameEventHandler)System.Delegate.Combine(gameEventHandler2, value), gameEventHandler);
-				}
-				while (gameEventHandler != gameEventHandler2);
-			}
-			remove
-			{
-				Game.GameEventHandler gameEventHandler = this.attack;
-				Game.GameEventHandler gameEventHandler2;
-				do
-				{
-					gameEventHandler2 = gameEventHandler;
-					gameEventHandler = System.Threading.Interlocked.CompareExchange<Game.GameEventHandler>(ref this.attack, (Game.GameEventHandler)System.Delegate.Remove(gameEventHandler2, value), gameEventHandler);
-				}
-				while (gameEventHandler != gameEventHandler2);
-			}
-		}
 		protected override void Update()
 		{
-			bool flag = false;
-			int num = 0;
-			Entity.MoveDirection moveDirection = Entity.MoveDirection.Up;
+			bool playerSeen = false;
+			int bestScore = 0;
+			Entity.MoveDirection bestDirection = Entity.MoveDirection.Up;
 			// The value two steps on, mod 4, counts as the reverse of the current direction. This
 			// depends on the order of the four enum values.
-			Entity.MoveDirection moveDirection2 = (Entity.MoveDirection)(((int)this.moveDirection + 2) % 4);
+			Entity.MoveDirection reverse = (Entity.MoveDirection)(((int)this.moveDirection + 2) % 4);
 			for (int i = 0; i < 4; i++)
 			{
 				Point point = Map.Convert(this.position);
-				Entity.MoveDirection moveDirection3 = (Entity.MoveDirection)i;
-				int dx;
-				int dy = dx = 0;
-				Entity.MoveDirection moveDirection4 = moveDirection3;
-				switch (moveDirection4)
+				Entity.MoveDirection candidate = (Entity.MoveDirection)i;
+				int dx = 0;
+				int dy = 0;
+				switch (candidate)
 				{
 				case Entity.MoveDirection.Up:
 					// In map coordinates, Up increases Y.
@@ -116,49 +90,49 @@ namespace PunkMan.Game
 				// Scores: walkable 100, player in sight +10 (or -10 in delirium), current
 				// direction +2, reverse -5. A blocked direction scores at most 2, so any open one
 				// wins.
-				int num3 = 0;
+				int score = 0;
 				if (cell != null && cell.Walkable)
 				{
-					num3 = 100;
+					score = 100;
 				}
 				// Example: in a corridor, ahead scores 102 and back 95. If a sober player is seen
 				// behind, back scores 105 and the monster turns.
-				if (num3 > 0 && this.CanSeePlayer(dx, dy))
+				if (score > 0 && this.CanSeePlayer(dx, dy))
 				{
 					if (this.player.Delirium)
 					{
-						num3 -= 10;
+						score -= 10;
 					}
 					else
 					{
-						num3 += 10;
+						score += 10;
 					}
-					flag = true;
+					playerSeen = true;
 				}
-				if (moveDirection3 == this.moveDirection)
+				if (candidate == this.moveDirection)
 				{
-					num3 += 2;
+					score += 2;
 				}
-				if (moveDirection3 == moveDirection2)
+				if (candidate == reverse)
 				{
-					num3 -= 5;
+					score -= 5;
 				}
 				// The comparison is strict, so on a tie the earlier direction in enum order wins.
-				if (num < num3)
+				if (bestScore < score)
 				{
-					num = num3;
-					moveDirection = moveDirection3;
+					bestScore = score;
+					bestDirection = candidate;
 				}
 			}
 			// A moving monster changes course only when the player was seen in some direction.
-			if (!this.moving || flag)
+			if (!this.moving || playerSeen)
 			{
-				this.MoveTo(moveDirection);
+				this.MoveTo(bestDirection);
 			}
 			// Attack fires on every Update while the monster shares the player's cell.
-			if (this.player.MapPosition.Equals(this.mapPosition) && this.attack != null)
+			if (this.player.MapPosition.Equals(this.mapPosition) && this.OnAttack != null)
 			{
-				this.attack(this, this.mapPosition.X, this.mapPosition.Y);
+				this.OnAttack(this, this.mapPosition.X, this.mapPosition.Y);
 			}
 			base.Update();
 		}
