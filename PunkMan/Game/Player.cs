@@ -12,7 +12,7 @@ namespace PunkMan.Game
 		private Game owner;
 		protected int lives;
 		private ParticleSystem blitkomet;
-		private Game.GameEventHandler itemPicked;
+		public event Game.GameEventHandler OnItemPicked;
 		/// <summary>
 		/// Delirium threshold. Rum adds 10, and every other picked drink adds 40.
 		/// </summary>
@@ -81,41 +81,12 @@ namespace PunkMan.Game
 		{
 			this.lives = 5;
 			this.owner = owner;
-			this.itemPicked += new Game.GameEventHandler(this.OnItemPickedHandler);
+			this.OnItemPicked += new Game.GameEventHandler(this.OnItemPickedHandler);
 			this.blitkomet = new ParticleSystem(dev, 10000, this.position, this.direction);
 		}
 		public void Detox()
 		{
 			this.c2h5oh = 0;
-		}
-		/// <summary>
-		/// Lock-free accessor that retries CompareExchange until no other thread has changed the
-		/// delegate in between.
-		/// </summary>
-		public event Game.GameEventHandler OnItemPicked
-		{
-			add
-			{
-				Game.GameEventHandler gameEventHandler = this.itemPicked;
-				Game.GameEventHandler gameEventHandler2;
-				do
-				{
-					gameEventHandler2 = gameEventHandler;
-					gameEventHandler = System.Threading.Interlocked.CompareExchange<Game.GameEventHandler>(ref this.itemPicked, (Game.GameEventHandler)System.Delegate.Combine(gameEventHandler2, value), gameEventHandler);
-				}
-				while (gameEventHandler != gameEventHandler2);
-			}
-			remove
-			{
-				Game.GameEventHandler gameEventHandler = this.itemPicked;
-				Game.GameEventHandler gameEventHandler2;
-				do
-				{
-					gameEventHandler2 = gameEventHandler;
-					gameEventHandler = System.Threading.Interlocked.CompareExchange<Game.GameEventHandler>(ref this.itemPicked, (Game.GameEventHandler)System.Delegate.Remove(gameEventHandler2, value), gameEventHandler);
-				}
-				while (gameEventHandler != gameEventHandler2);
-			}
 		}
 		protected override void Update()
 		{
@@ -124,9 +95,9 @@ namespace PunkMan.Game
 			// the cell, so each drink is counted once.
 			if (cell.Entity == MapCell.EntityType.Absinth || cell.Entity == MapCell.EntityType.Rum)
 			{
-				if (itemPicked != null)
+				if (OnItemPicked != null)
 				{
-					this.itemPicked(this, this.mapPosition.X, this.mapPosition.Y);
+					this.OnItemPicked(this, this.mapPosition.X, this.mapPosition.Y);
 				}
 			}
 			// The level ends only after every item on the map is gone.
