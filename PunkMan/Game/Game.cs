@@ -268,8 +268,7 @@ namespace PunkMan.Game
 				float dt = Time() - camLastTime;
 				if(dt > 1.0f)
 					dt = 1.0f;
-				Vector3 cur = Vector3.Lerp(camPos, pos, dt);
-				camPos = cur;
+				camPos = Vector3.Lerp(camPos, pos, dt);
 			}
 			camLastTime = Time();
 			Vector3 target = punker.Position;
@@ -580,7 +579,7 @@ namespace PunkMan.Game
 			// The meter is clamped at 140 so a full bar never exceeds its frame.
 			if(C2H5OH > 140) C2H5OH=140;	//limit it to 140 pix - freaking limit
 
-			float v = (float)C2H5OH/(float)(140);	//normalize it to [0..1]
+			float v = (float)C2H5OH/140;	//normalize it to [0..1]
 
 			// For example C2H5OH = 70 gives v = 0.5, and 0.5 × 712 × 712 / 800 = 316.84, truncated
 			// to 316 pixels.

@@ -443,8 +443,7 @@ namespace PunkMan.Game
 		/// <returns></returns>
 		public bool HasItem()
 		{
-			int count= PickableItemCount();
-			return count>0;
+			return PickableItemCount()>0;
 		}
 		
 		/// <summary>

@@ -38,7 +38,7 @@ namespace PunkMan.Game
 			}
 			// The current world matrix is kept so it can be restored after this draw.
 			Matrix world = this.dev.Transform.World;
-			Matrix world2 = world;
+			Matrix oldWorld = world;
 			world.Multiply(Matrix.Translation(this.position));
 			// Replaces the 3x3 part with a uniform quarter scale. Any rotation or scale in the
 			// current world is dropped, and the translated origin stays.
@@ -52,7 +52,7 @@ namespace PunkMan.Game
 			this.dev.VertexFormat = Microsoft.DirectX.Direct3D.CustomVertex.PositionNormalTextured.Format;
 			this.dev.DrawPrimitives(Microsoft.DirectX.Direct3D.PrimitiveType.TriangleStrip, 0, 2);
 			// Restores the caller's world transform for later draws.
-			this.dev.Transform.World = world2;
+			this.dev.Transform.World = oldWorld;
 		}
 		public void Update()
 		{
@@ -64,9 +64,9 @@ namespace PunkMan.Game
 			// an unknown previous time.
 			if (this.lastTime > 0f)
 			{
-				float num = Game.Time() - this.lastTime;
+				float delta = Game.Time() - this.lastTime;
 				Vector3 v = this.direction;
-				v.Multiply(num * this.speed);
+				v.Multiply(delta * this.speed);
 				this.position.Add(v);
 			}
 			this.lastTime = Game.Time();

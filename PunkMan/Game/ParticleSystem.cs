@@ -114,21 +114,21 @@ namespace PunkMan.Game
 		private Particle NewParticle()
 		{
 			// Next(4) % 2 gives 1 or -1 with equal odds.
-			float num = (float)((this.randomek.Next(4) % 2 == 0) ? 1 : -1);
-			float num2 = (float)((this.randomek.Next(4) % 2 == 0) ? 1 : -1);
-			float x = (float)this.randomek.Next(100) * 0.01f * num;
+			float signX = (this.randomek.Next(4) % 2 == 0) ? 1 : -1;
+			float signZ = (this.randomek.Next(4) % 2 == 0) ? 1 : -1;
+			float x = this.randomek.Next(100) * 0.01f * signX;
 			// Y is never negative, so spawn points lie on the upper half of a unit sphere around
 			// position.
-			float y = (float)this.randomek.Next(100) * 0.01f;
-			float z = (float)this.randomek.Next(100) * 0.01f * num2;
-			Vector3 vector = new Vector3(x, y, z);
-			vector.Normalize();
-			vector.Add(this.position);
-			Vector3 vector2 = this.direction;
-			vector2.Normalize();
+			float y = this.randomek.Next(100) * 0.01f;
+			float z = this.randomek.Next(100) * 0.01f * signZ;
+			Vector3 pos = new Vector3(x, y, z);
+			pos.Normalize();
+			pos.Add(this.position);
+			Vector3 dir = this.direction;
+			dir.Normalize();
 			// Lifetime ranges from 0 to 0.495 s and speed from 0 to 9.9 units per second.
-			float num3 = (float)this.randomek.Next(100) * 0.005f;
-			return new Particle(this.dev, this.vb, this.blitka, vector, vector2, (float)this.randomek.Next(100) * 0.1f, num3);
+			float death = this.randomek.Next(100) * 0.005f;
+			return new Particle(this.dev, this.vb, this.blitka, pos, dir, this.randomek.Next(100) * 0.1f, death);
 		}
 		public void Render()
 		{

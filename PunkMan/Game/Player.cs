@@ -158,7 +158,7 @@ namespace PunkMan.Game
 				this.blitkomet = new ParticleSystem(this.dev, 1000, this.position, this.direction);
 			}
 			this.score += ((entity == MapCell.EntityType.Rum) ? 10 : 40);
-			this.owner.SFXPlay((SoundFX.SFX) ((entity != MapCell.EntityType.Rum) ? SoundFX.SFX.Absinth : SoundFX.SFX.Rum));
+			this.owner.SFXPlay((entity != MapCell.EntityType.Rum) ? SoundFX.SFX.Absinth : SoundFX.SFX.Rum);
 			// The entity type was read above, before the cell is cleared here.
 			this.map.Data[x, y].Entity = MapCell.EntityType.None;
 		}

@@ -90,7 +90,7 @@ namespace PunkMan.Game
 				{
 					do
 					{
-						TopScore.TopScoreItem topScoreItem = new TopScore.TopScoreItem();
+						TopScoreItem topScoreItem = new TopScoreItem();
 						topScoreItem.Load(binaryReader);
 						this.items.Add(topScoreItem);
 					}
@@ -112,7 +112,7 @@ namespace PunkMan.Game
 				BinaryWriter binaryWriter = new BinaryWriter(new FileStream(fileName, FileMode.Create));
 				for (int i = 0; i < this.items.Count; i++)
 				{
-					TopScore.TopScoreItem topScoreItem = (TopScore.TopScoreItem)this.items[i];
+					TopScoreItem topScoreItem = (TopScoreItem)this.items[i];
 					topScoreItem.Store(binaryWriter);
 				}
 				binaryWriter.Close();
@@ -137,7 +137,7 @@ namespace PunkMan.Game
 			this.items.Clear();
 			for (int i = 0; i < 10; i++)
 			{
-				this.items.Add(new TopScore.TopScoreItem((250 - i) * 10));
+				this.items.Add(new TopScoreItem((250 - i) * 10));
 			}
 		}
 		public TopScore(Game owner, Microsoft.DirectX.Direct3D.Device dev, Microsoft.DirectX.DirectInput.Device keyb)
@@ -161,12 +161,12 @@ namespace PunkMan.Game
 		/// </summary>
 		public void Put(string name, int score)
 		{
-			TopScore.TopScoreItem topScoreItem = new TopScore.TopScoreItem();
+			TopScoreItem topScoreItem = new TopScoreItem();
 			topScoreItem.Name = name;
 			topScoreItem.Score = score;
 			for (int i = 0; i < this.items.Count; i++)
 			{
-				if (score > ((TopScore.TopScoreItem)this.items[i]).Score)
+				if (score > ((TopScoreItem)this.items[i]).Score)
 				{
 					this.items.Insert(i, topScoreItem);
 					return;
@@ -194,8 +194,8 @@ namespace PunkMan.Game
 			this.dev.RenderState.ZBufferEnable = false;
 			this.dev.Transform.World = Matrix.Identity;
 			this.dev.Transform.View = Matrix.Identity;
-			this.dev.Transform.Projection = Matrix.OrthoLH((float)this.owner.Width, (float)this.owner.Height, 0f, 1f);
-			int num = 0;
+			this.dev.Transform.Projection = Matrix.OrthoLH(this.owner.Width, this.owner.Height, 0f, 1f);
+			int row = 0;
 			for (int i = this.active; i < this.active + 50; i++)
 			{
 				// C# % keeps the sign of the dividend. With 10 entries, i = -3 gives -3, which
@@ -205,10 +205,10 @@ namespace PunkMan.Game
 				{
 					index += this.items.Count;
 				}
-				TopScore.TopScoreItem topScoreItem = (TopScore.TopScoreItem)this.items[index];
-				this.font.DrawText(null, index + 1 + ": " + topScoreItem.Name, new System.Drawing.Rectangle(10, 20 * this.owner.Height / 600 + num * 20 + 20, 100, 100), DrawTextFormat.None, System.Drawing.Color.LightGreen);
-				this.font.DrawText(null, topScoreItem.Score + "", new System.Drawing.Rectangle(400, 20 * this.owner.Height / 600 + num * 20 + 20, 100, 100), DrawTextFormat.Right, System.Drawing.Color.LightGreen);
-				num++;
+				TopScoreItem topScoreItem = (TopScoreItem)this.items[index];
+				this.font.DrawText(null, index + 1 + ": " + topScoreItem.Name, new System.Drawing.Rectangle(10, 20 * this.owner.Height / 600 + row * 20 + 20, 100, 100), DrawTextFormat.None, System.Drawing.Color.LightGreen);
+				this.font.DrawText(null, topScoreItem.Score + "", new System.Drawing.Rectangle(400, 20 * this.owner.Height / 600 + row * 20 + 20, 100, 100), DrawTextFormat.Right, System.Drawing.Color.LightGreen);
+				row++;
 			}
 			if (this.capture)
 			{
@@ -219,10 +219,10 @@ namespace PunkMan.Game
 		}
 		private void HandleEvents()
 		{
-			float num = Game.Time();
+			float start = Game.Time();
 			// The busy wait spaces keyboard polls 0.1 s apart. State is read, not buffered, so a
 			// held key adds its letter on every poll.
-			while (Game.Time() < num + 0.1f)
+			while (Game.Time() < start + 0.1f)
 			{
 			}
 			KeyboardState currentKeyboardState = this.keyboard.GetCurrentKeyboardState();
@@ -302,8 +302,8 @@ namespace PunkMan.Game
 			{
 				this.HandleEvents();
 				this.Render();
-				float num = Game.Time();
-				while ((double)num + 0.01 > (double)Game.Time())
+				float start = Game.Time();
+				while (start + 0.01 > Game.Time())
 				{
 				}
 			}
@@ -318,7 +318,7 @@ namespace PunkMan.Game
 			{
 				return 0;
 			}
-			return ((TopScore.TopScoreItem)this.items[this.items.Count - 1]).Score;
+			return ((TopScoreItem)this.items[this.items.Count - 1]).Score;
 		}
 		/// <summary>
 		/// Blocks until Return is pressed. The result may be empty.
@@ -332,8 +332,8 @@ namespace PunkMan.Game
 			{
 				this.HandleEvents();
 				this.Render();
-				float num = Game.Time();
-				while ((double)num + 0.075 > (double)Game.Time())
+				float start = Game.Time();
+				while (start + 0.075 > Game.Time())
 				{
 				}
 			}
