@@ -4,18 +4,18 @@ namespace PunkMan.Properties {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "9.0.0.0")]
     internal sealed partial class Settings : global::System.Configuration.ApplicationSettingsBase {
         
-        private static Settings m_Value;
+        private static Settings m_DefaultInstance;
 
         private static object m_SyncObject = new object();
 
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        public static Settings Value {
+        public static Settings Default {
             get {
-                if ((m_Value == null)) {
+                if ((m_DefaultInstance == null)) {
                     System.Threading.Monitor.Enter(m_SyncObject);
-                    if ((m_Value == null)) {
+                    if ((m_DefaultInstance == null)) {
                         try {
-                            m_Value = new Settings();
+                            m_DefaultInstance = new Settings();
                         }
                         finally {
                             System.Threading.Monitor.Exit(m_SyncObject);
@@ -25,7 +25,7 @@ namespace PunkMan.Properties {
                         System.Threading.Monitor.Exit(m_SyncObject);
                     }
                 }
-                return m_Value;
+                return m_DefaultInstance;
             }
         }
     }

@@ -6,27 +6,27 @@ namespace PunkMan_Editor.Properties
     public class Settings : ApplicationSettingsBase
     {
         /// <summary>
-        /// Stays null until Value is first read.
+        /// Stays null until Default is first read.
         /// </summary>
-        private static Settings m_Value;
+        private static Settings m_DefaultInstance;
 
-        public static Settings Value
+        public static Settings Default
         {
             get
             {
-                if (m_Value == null)
+                if (m_DefaultInstance == null)
                 {                   
                     // The second null check inside the lock stops two threads that both saw null
                     // from each creating an instance; only the first to lock creates it.
                     lock (m_SyncObject)
                     {
-                        if (m_Value == null)
+                        if (m_DefaultInstance == null)
                         {
-                            m_Value = new Settings();
+                            m_DefaultInstance = new Settings();
                         }
                     }
                 }
-                return m_Value;
+                return m_DefaultInstance;
             }
         }
 
